@@ -52,7 +52,7 @@ namespace csBindMacSn
                         KeyWordStr = "MB_NUM=" + SN + ";$;Type=BTMAC;$;StationGroup=FCT;$;";
                         if (!(sf.GetMacIDViaSNFromSF(BU, Station, "GetData", KeyWordStr, out Username, out Password, out Res, out Statusmsg, out SPMessage)))
                         {
-                            return 0;
+                            return 1;
                         }
                         //Get Info 
                         if (Password == "PASS")		//valid user
@@ -72,7 +72,7 @@ namespace csBindMacSn
                         KeyWordStr = "MB_NUM=" + SN + ";$;Type=MAC;$;StationGroup=FCT;$;";
                         if (!(sf.GetMacIDViaSNFromSF(BU, Station, "GetData", KeyWordStr, out Username, out Password, out Res, out Statusmsg, out SPMessage)))
                         {
-                            return 0;
+                            return 1;
                         }
                         //Get Info 
                         if (Password == "PASS")		//valid user
@@ -111,11 +111,11 @@ namespace csBindMacSn
                     Station = iniCfg.IniReadValue("SF", "Station");
                     try
                     {
-                        // DBMSSOCN selects TCP/IP. Connect Timeout is in seconds, so Open waits up
+                        // The tcp: prefix selects TCP/IP. Connect Timeout is in seconds, so Open waits up
                         // to 30 seconds.
-                        connect = "Data Source=" + IP + ";Initial Catalog=" + SF_Catalog + ";uid=" + SF_uid + ";pwd=" + SF_pwd + ";Network Library=DBMSSOCN;Connect Timeout=30";
+                        connect = "Data Source=tcp:" + IP + ";Initial Catalog=" + SF_Catalog + ";uid=" + SF_uid + ";pwd=" + SF_pwd + ";Connect Timeout=30";
                         // Echoes the connection settings with the password left out.
-                        Console.WriteLine("Data Source=" + IP + ";Initial Catalog=" + SF_Catalog + ";uid=" + SF_uid + ";Network Library=DBMSSOCN;Connect Timeout=30");
+                        Console.WriteLine("Data Source=tcp:" + IP + ";Initial Catalog=" + SF_Catalog + ";uid=" + SF_uid + ";Connect Timeout=30");
                         sqlconn = new SqlConnection(connect);
                         sqlconn.Open();
                         SqlCommand oCommand = new SqlCommand();
