@@ -133,10 +133,11 @@ namespace csBindMacSn.Tests
             IniFile ini = new IniFile(Path.Combine(folder, "new.ini"));
             ini.IniWriteValue("SF", "Catalog", "First");
             ini.IniWriteValue("SF", "Catalog", "Second");
+            ini.IniWriteValue("Other", "Catalog", "Third");
 
             Assert.Equal("Second", ini.IniReadValue("SF", "Catalog"));
             Assert.Equal("", ini.IniReadValue("SF", "uid"));
-            Assert.Equal("[SF]\nCatalog=Second\n", File.ReadAllText(ini.path));
+            Assert.Equal("[SF]\nCatalog=Second\n[Other]\nCatalog=Third\n", File.ReadAllText(ini.path));
             Directory.Delete(folder, true);
         }
     }
