@@ -87,13 +87,14 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
         }
     }
     const char *value = found != NULL ? found : def;
-    int count = size > 0 ? (int)strlen(value) : 0;
-    if (count > size - 1)
-    {
-        count = size - 1;
-    }
+    int count = 0;
     if (size > 0)
     {
+        count = (int)strlen(value);
+        if (count > size - 1)
+        {
+            count = size - 1;
+        }
         memcpy(retVal, value, count);
         retVal[count] = '\0';
     }
