@@ -176,6 +176,9 @@ namespace csBindMacSn
 
                     Console.WriteLine("Bind Mac and SN OK!");
                     break;
+                default:
+                    Console.WriteLine("Error: Wrong Arguments!!");
+                    return 1;
     }
 
             return 0;
