@@ -57,9 +57,7 @@ namespace csBindMacSn
                         //Get Info 
                         if (Password == "PASS")		//valid user
                         {
-                            String cmd = "";
-                            cmd = "BTMAC=" + SPMessage;
-                            Console.WriteLine(cmd);
+                            Console.WriteLine("BTMAC=" + SPMessage);
                         }
                         else
                         {
@@ -77,9 +75,7 @@ namespace csBindMacSn
                         //Get Info 
                         if (Password == "PASS")		//valid user
                         {
-                            String cmd = "";
-                            cmd = "MACID=" + SPMessage;
-                            Console.WriteLine(cmd);
+                            Console.WriteLine("MACID=" + SPMessage);
                         }
                         else
                         {
